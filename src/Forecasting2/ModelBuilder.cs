@@ -11,6 +11,7 @@ using BeamForecasting2.Smooth.CovariateGenerator;
 
 namespace BeamForecasting2.Smooth
 {
+    using Naive = Models.Naive;
 
     public class ModelBuilder : IModelBuilder
     {
@@ -164,7 +165,7 @@ namespace BeamForecasting2.Smooth
             PositiveForecasts = series.PositiveForecasts;
             SeasonalDifference = SeasonalDiff.COMPETE;
 
-            Intermittent = series.TsLabel == LabelingTS.Labels.INTERMITTENT;
+            Intermittent = series.TsLabel == LabelingTS.Labels.intermittent;
             #endregion defaults
 
             if (series.Sampling == SamplingEnum.MONTHLY)
@@ -272,7 +273,6 @@ namespace BeamForecasting2.Smooth
 
             try
             {
-                if (this.deseason != SeasonalDiff.NO)
                 {
                     X_local = null;
                     if (useExternal)

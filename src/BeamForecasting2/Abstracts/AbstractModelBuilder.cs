@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using BeamForecasting2.Smooth;
-using BeamForecasting2.Smooth.Exceptions;
 using BeamForecasting2.Smooth.Preprocess;
 using BeamCommon;
 

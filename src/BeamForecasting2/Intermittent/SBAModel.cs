@@ -255,6 +255,7 @@ namespace BeamForecasting2.Intermittent {
             mase = info.GetValue("mase", typeof(double[])) as double[];
             rmse = info.GetValue("rmse", typeof(double[])) as double[];
             mae = info.GetValue("mae", typeof(double[])) as double[];
+            mse = info.GetValue("mse", typeof(double[])) as double[];
             onlyPositive = info.GetBoolean("pos");
         }
         [System.Security.Permissions.SecurityPermission(System.Security.Permissions.SecurityAction.Demand, SerializationFormatter = true)]
@@ -265,6 +266,7 @@ namespace BeamForecasting2.Intermittent {
             info.AddValue("mase", mase, typeof(double[]));
             info.AddValue("rmse", rmse, typeof(double[]));
             info.AddValue("mae", mae, typeof(double[]));
+            info.AddValue("mse", mse, typeof(double[]));
             info.AddValue("pos", onlyPositive);
         }
     }

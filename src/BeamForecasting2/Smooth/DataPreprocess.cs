@@ -42,7 +42,7 @@ namespace BeamForecasting2.Smooth
 	    {
 		    get
 		    {
-                var fd = filters.Find(f => f is Diff && (f as Diff).Distance == sampling.Period);
+                var fd = filters.Find(f => f is Diff && sampling.Period > 1 && (f as Diff).Distance == sampling.Period);
 			    if (fd != null)
 			    {
 				    return (fd as Diff).Order;
@@ -211,6 +211,7 @@ namespace BeamForecasting2.Smooth
             config = new ModelConfig();
             generators = (List<Generator>)info.GetValue("generators", typeof(List<Generator>)); 
             filters = (List<Filter>)info.GetValue("filters", typeof(List<Filter>));
+            sampling = (SamplingEnum)info.GetValue("sampling", typeof(SamplingEnum));
             if(filters.Any())
             {
                 trim = filters.First() as Trim;	
@@ -222,6 +223,7 @@ namespace BeamForecasting2.Smooth
         {
             info.AddValue("generators", generators, generators.GetType());
             info.AddValue("filters", filters, filters.GetType());
+            info.AddValue("sampling", sampling);
         }
     }
 }

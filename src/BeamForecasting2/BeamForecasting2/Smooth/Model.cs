@@ -203,6 +203,7 @@ namespace BeamForecasting2.Smooth
             MaseAhead = (double[])info.GetValue("mase", typeof(double[]));
             MaeAhead = (double[])info.GetValue("mae", typeof(double[]));
             MapeAhead = (double[])info.GetValue("mape", typeof(double[]));
+            warnings = info.GetUInt32("warnings");
         }
 
         [SecurityPermission(SecurityAction.Demand, SerializationFormatter = true)]
@@ -216,6 +217,7 @@ namespace BeamForecasting2.Smooth
             info.AddValue("mase", MaseAhead, typeof(double[]));
             info.AddValue("mae", MaeAhead, typeof(double[]));
             info.AddValue("mape", MapeAhead, typeof(double[]));
+            info.AddValue("warnings", warnings);
         }
         #endregion
         internal DataPreprocess Preprocess => preprocess;

@@ -24,7 +24,7 @@ namespace BeamForecasting2.Smooth.Models
 
         Vector parameters; // needed after freeze
 
-        int[] outliers;
+        int[] outliers = new int[0];
 
         int observations;
 

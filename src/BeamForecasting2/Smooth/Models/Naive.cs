@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System;
 using BeamCommon;
-using Extreme.Statistics.TimeSeriesAnalysis;
 using System.Linq;
 using Extreme.Mathematics;
 using System.Runtime.Serialization;
@@ -234,6 +233,7 @@ namespace BeamForecasting2.Smooth.Models
         {
             RepeatingHistory = (IEnumerable<double>)info.GetValue("RepeatingHistory", typeof(IEnumerable<double>));
             length = info.GetInt32("length");
+            obeyPeriod = info.GetBoolean("obeyPeriod");
         }
 
         [System.Security.Permissions.SecurityPermissionAttribute(System.Security.Permissions.SecurityAction.Demand, SerializationFormatter = true)]
@@ -242,6 +242,7 @@ namespace BeamForecasting2.Smooth.Models
             base.GetObjectData(info, context);
             info.AddValue("RepeatingHistory", RepeatingHistory.ToList(), typeof(IEnumerable<double>));
             info.AddValue("length", length);
+            info.AddValue("obeyPeriod", obeyPeriod);
         }
 
         public int Length()

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Extreme.Statistics;
-using Extreme.Statistics.TimeSeriesAnalysis;
 using Extreme.Mathematics.LinearAlgebra;
 
 namespace BeamForecasting2.Smooth.ParameterElimination

@@ -1,9 +1,6 @@
-using Extreme.Statistics.TimeSeriesAnalysis;
 using Extreme.Statistics;
 using BeamCommon;
-using Extreme.Statistics.EquationModels;
 using Extreme.Mathematics;
-using Extreme.Statistics.Tests;
 using BeamForecasting2.Smooth.CovariateGenerator;
 
 

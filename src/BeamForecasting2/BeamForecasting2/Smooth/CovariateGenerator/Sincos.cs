@@ -10,6 +10,7 @@ namespace BeamForecasting2.Smooth.CovariateGenerator
         int maxHarmonic;        
         IEnumerable<bool> active;
         SamplingEnum sampling;
+        int count;
 
         public int Size => maxHarmonic*2;
 
@@ -22,7 +23,7 @@ namespace BeamForecasting2.Smooth.CovariateGenerator
             IEnumerator<int> ie = ((IEnumerable<int>)harmonics).GetEnumerator();
             bool[] act = new bool[maxHarmonic];
             ie.MoveNext();
-            int count = Y.Count();
+            count = Y.Count();
             for (int index = 0; index < maxHarmonic; index++)
             {
                 while (ie.Current < index)
@@ -43,7 +44,7 @@ namespace BeamForecasting2.Smooth.CovariateGenerator
             this.sampling = sampling;
             maxHarmonic = max;
             active = Enumerable.Repeat(true, maxHarmonic);
-            int count = Y.Count();
+            count = Y.Count();
             List<IEnumerable<double>> result = new List<IEnumerable<double>>();
             for (int index = 1; index <= maxHarmonic; index++)
             {                
@@ -67,14 +68,28 @@ namespace BeamForecasting2.Smooth.CovariateGenerator
 
         public bool Group => false;
 
+        public IEnumerable<double> Generate(IEnumerable<double> newY, IEnumerable<IEnumerable<double>> newX, IEnumerable<bool> active)
+        {
+            int next = count + newY.Count();
+            IEnumerator<bool> activeEnum = active.GetEnumerator();
+            for (int index = 1; index <= maxHarmonic; index++)
+            {
+                foreach (double value in GenSin(next, next + 1, index).Concat(GenCos(next, next + 1, index)))
+                {
+                    activeEnum.MoveNext();
+                    yield return activeEnum.Current ? value : 0;
+                }
+            }
+        }
+
         IEnumerable<double> GenSin(int start, int end, int harmonic)
         {
-            return null;
+            return Enumerable.Range(start, end - start).Select(t => Math.Sin(2 * Math.PI * harmonic * t / sampling.Period));
         }
 
         IEnumerable<double> GenCos(int start, int end, int harmonic)
         {
-            return null;
+            return Enumerable.Range(start, end - start).Select(t => Math.Cos(2 * Math.PI * harmonic * t / sampling.Period));
         }
     }
 }

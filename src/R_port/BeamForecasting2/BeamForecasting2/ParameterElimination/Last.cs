@@ -1,6 +1,5 @@
 using System.Linq;
 using Extreme.Statistics;
-using Extreme.Statistics.Tests;
 
 
 namespace BeamForecasting2.Smooth.ParameterElimination

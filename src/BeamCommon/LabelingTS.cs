@@ -1,0 +1,12 @@
+namespace BeamCommon
+{
+    public static class LabelingTS
+    {
+        public enum Labels
+        {
+            smooth,
+            intermittent,
+            discontinued
+        }
+    }
+}
