@@ -1,11 +1,15 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using BeamCommon;
 using BeamForecasting2;
 using BeamForecasting2.Discontinued;
 using BeamForecasting2.Intermittent;
 using BeamForecasting2.Smooth;
 using BeamForecasting2.Smooth.Models;
+using Extreme.Statistics;
 using Extreme.Statistics.Distributions;
 using Xunit;
 
@@ -104,6 +108,18 @@ namespace BeamForecastingTests
             var normal = new NormalDistribution(expected, Math.Sqrt(11.0 / 3));
             double below = normal.DistributionFunction(0);
             Assert.All(forecast.UpperConfidence, w => Assert.Equal(0.95, (normal.DistributionFunction(expected + w) - below) / (1 - below), 6));
+
+            // The model made with no arguments takes the same defaults (α = 0.25, positive forecasts).
+            var plain = new SBAModel();
+            plain.Train(3, new double[] { 2, 0, 0, 4 });
+            Assert.Equal(forecast.Forecasted, plain.Forecast().Forecasted);
+            Assert.Equal(forecast.LowerConfidence, plain.Forecast().LowerConfidence);
+
+            // Past the simulated 10 steps the MSE grows, at most to the series' variance, which the
+            // simulated MSE passes here.
+            double[] demand = Enumerable.Range(0, 35).Select(t => t % 3 == 0 ? 4.0 + 2 * (t % 4) : 0).ToArray();
+            plain.Train(12, demand);
+            Assert.All(plain.MSE.Skip(10), mse => Assert.Equal(Stats.Variance(demand), mse, 12));
         }
 
         [Fact]
@@ -137,6 +153,13 @@ namespace BeamForecastingTests
                 Assert.Equal(model.MSE, loaded.MSE);
                 Assert.Equal(ModelInfo.GetModelInfo(model), ModelInfo.GetModelInfo(loaded));
             }
+
+            // Bytes that hold another type than a model's are refused, not loaded.
+            using var stream = new MemoryStream();
+#pragma warning disable SYSLIB0011 // the bytes a caller's own BinaryFormatter writes
+            new BinaryFormatter().Serialize(stream, new Version(1, 2));
+#pragma warning restore SYSLIB0011
+            Assert.Throws<SerializationException>(() => BinarySerialization.Deserialize(stream.ToArray()));
         }
 
         [Fact]

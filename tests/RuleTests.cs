@@ -67,6 +67,8 @@ namespace BeamForecastingTests
             Assert.Equal("1", Loser(new MaxPValue()));
             Assert.Equal("2", Loser(new Last()));
             Assert.NotEqual("1", Loser(new MinStatistic(), true));
+            // By correlation over all covariates, past the kept intercept (0): the noise (1) is the weakest.
+            Assert.Equal("1", Loser(new CorrelationFull { KeepIntercept = true }));
 
             // Through the builder: a covariate of noise is dropped unless it is locked.
             double[] driver = Enumerable.Range(0, 66).Select(_ => random.NextDouble() * 10).ToArray();
@@ -80,6 +82,35 @@ namespace BeamForecastingTests
                 };
                 Assert.Equal(new[] { true, locked }, ModelInfo.ActiveExternalCovariates(Train(new BeamForecasting2.Smooth.ModelBuilder(), series)));
             }
+        }
+
+        class CorrelationFull : EliminationStrategy
+        {
+            public override Variable GetLoser(LinearRegressionModel model, bool[] active) => GetCorrelationLoserFull(model, active);
+        }
+
+        [Fact]
+        public void ThePoolKeepsCandidatesOfEqualLoo()
+        {
+            var pool = new ModelPool();
+            var first = new BeamForecasting2.Smooth.Models.Naive(new DataPreprocess(SamplingEnum.MONTHLY), Monthly, 12, 6, false, true);
+            var second = new BeamForecasting2.Smooth.Models.Naive(new DataPreprocess(SamplingEnum.MONTHLY), Monthly, 12, 6, false, true);
+            pool.Add(first);
+            pool.Add(second);
+            Assert.Same(first, pool.First());
+            pool.Remove(first);
+            Assert.Same(second, pool.First());
+        }
+
+        [Fact]
+        public void SinCosMakesTheColumnsOfTheChosenHarmonics()
+        {
+            var sincos = new SinCos();
+            var columns = sincos.Initialize(Monthly, SamplingEnum.MONTHLY, new[] { 1, 3 }).ToList();
+            Assert.Equal(4, sincos.Size);
+            Assert.Equal(Enumerable.Range(0, 60).Select(t => Math.Cos(2 * Math.PI * 3 * t / 12)), columns[3]);
+            Assert.Equal(columns, sincos.Prepare(Monthly, null));
+            Assert.Equal(4, sincos.Generate(new double[0], null, Enumerable.Repeat(true, 4)).Count());
         }
 
         [Fact]

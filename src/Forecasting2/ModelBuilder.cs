@@ -70,7 +70,7 @@ namespace BeamForecasting2.Smooth
             set { stabilityTest = value; }
         }
 
-        public bool IsTrimming { get { return trimmed == 0; } }
+        public bool IsTrimming { get { return !alreadyTrimmed; } }
 
         public bool Normalize { get { return normalize; } set { normalize = value; } }
 

@@ -29,7 +29,7 @@ namespace BeamForecasting2.Smooth
 
         public ModelPool()
         {
-            models = new SortedSet<Model>(new ModelCompare());
+            models = new List<Model>();
         }
 
         public int Size()
@@ -46,7 +46,8 @@ namespace BeamForecasting2.Smooth
         {
             if (Double.IsNaN(model.GetCompetitionLoo()))
                 throw new ArgumentException("LOO must be valid!");
-            models.Add(model);
+            // After the models with the same LOO: a tie is kept, and the first of them stays first.
+            ((List<Model>)models).Insert(models.Count(m => new ModelCompare().Compare(m, model) <= 0), model);
         }
 
         public Model First()

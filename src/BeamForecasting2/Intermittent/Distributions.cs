@@ -15,7 +15,7 @@ namespace BeamForecasting2.Intermittent {
             if (p == 0)
                 q = lower;
 
-            double u = 0;
+            double u = q;
 
             Func<double, double> f = (s) => ptnorm(s, mean, sd, lower, double.PositiveInfinity) - p;
 

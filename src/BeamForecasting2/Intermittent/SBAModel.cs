@@ -38,7 +38,7 @@ namespace BeamForecasting2.Intermittent {
             onlyPositive = positiveForecasts;
         }
 
-        public SBAModel() {
+        public SBAModel() : this(0.25) {
         }
 
         public void Train(int ahead, IEnumerable<double> Y) {
@@ -148,7 +148,7 @@ namespace BeamForecasting2.Intermittent {
                 for (int j = ahead_temp; j < ahead; j++) {
                     mae[j] = Math.Min(sdY, Math.Max(mae[j-1], mae[0] * Math.Sqrt(j)));
                     rmse[j] = Math.Min(sdY, Math.Max(rmse[j - 1], rmse[0] * Math.Sqrt(j)));
-                    mse[j] = Math.Min(sdY, Math.Max(mse[j - 1], mse[0] * Math.Sqrt(j)));
+                    mse[j] = Math.Min(sdY * sdY, Math.Max(mse[j - 1], mse[0] * Math.Sqrt(j)));
                 }
 
                 mase = mae.Zip(Smooth.Models.Naive.GetMae(Y, Ahead), (x, y) => y == 0 ? double.NaN : x / y).ToArray();

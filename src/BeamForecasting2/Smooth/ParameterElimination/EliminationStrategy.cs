@@ -67,7 +67,7 @@ namespace BeamForecasting2.Smooth.ParameterElimination
         protected Variable GetCorrelationLoserFull(LinearRegressionModel model, bool[] active)
         {
    	        double minimum = double.PositiveInfinity;
-	        int loserIndex = 0;
+	        int loserIndex = -1;
             int active_index = 0;
             for (int iact = 0; iact < X.Count(); iact++)
             {
@@ -89,10 +89,11 @@ namespace BeamForecasting2.Smooth.ParameterElimination
                         minimum = scores[iact];
                         loserIndex = active_index;
                     }
-                    active_index++;
                 }
+                if (active[iact])
+                    active_index++;
             }
-            return model.IndependentVariables[loserIndex];
+            return loserIndex < 0 ? null : model.IndependentVariables[loserIndex];
         }
 
         protected Variable GetCorrelationLoserModel(LinearRegressionModel model, bool[] active)

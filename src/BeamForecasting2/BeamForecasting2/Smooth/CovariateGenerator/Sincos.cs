@@ -12,7 +12,7 @@ namespace BeamForecasting2.Smooth.CovariateGenerator
         SamplingEnum sampling;
         int count;
 
-        public int Size => maxHarmonic*2;
+        public int Size => active.Count(a => a) * 2;
 
         public IEnumerable<IEnumerable<double>> Initialize(IEnumerable<double> Y, SamplingEnum sampling, int[] harmonics)
         {
@@ -24,13 +24,13 @@ namespace BeamForecasting2.Smooth.CovariateGenerator
             bool[] act = new bool[maxHarmonic];
             ie.MoveNext();
             count = Y.Count();
-            for (int index = 0; index < maxHarmonic; index++)
+            for (int index = 1; index <= maxHarmonic; index++)
             {
                 while (ie.Current < index)
                     ie.MoveNext();
                 if (index == ie.Current)
                 {                    
-                    act[index] = true;
+                    act[index - 1] = true;
                     result.Add(GenSin(0,count, index));
                     result.Add(GenCos(0, count, index));
                 }
@@ -60,6 +60,7 @@ namespace BeamForecasting2.Smooth.CovariateGenerator
             List<IEnumerable<double>> result = new List<IEnumerable<double>>();
             for (int index = 1; index <= maxHarmonic; index++)
             {
+                if (!this.active.ElementAt(index - 1)) continue;
                 result.Add(GenSin(0, count, index));
                 result.Add(GenCos(0, count, index));
             }
@@ -74,6 +75,7 @@ namespace BeamForecasting2.Smooth.CovariateGenerator
             IEnumerator<bool> activeEnum = active.GetEnumerator();
             for (int index = 1; index <= maxHarmonic; index++)
             {
+                if (!this.active.ElementAt(index - 1)) continue;
                 foreach (double value in GenSin(next, next + 1, index).Concat(GenCos(next, next + 1, index)))
                 {
                     activeEnum.MoveNext();
