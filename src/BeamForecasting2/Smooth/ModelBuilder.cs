@@ -221,7 +221,7 @@ namespace BeamForecasting2.Smooth
             if (YToUse.Count() == 0)
             {
                 var model = new Zero(preprocessor, YToUse, sampling.Period, ahead, positive);
-                model.warnings |= 1u;
+                model.warnings |= (uint)WarningCodes.ZERO_DATA;
                 model.PostSelection(_Y, X, false);
                 model.Freeze();
                 return model;
@@ -251,7 +251,7 @@ namespace BeamForecasting2.Smooth
             {
                 avgModel.PostSelection(_Y, X, _Outliers);
                 avgModel.Freeze();
-                avgModel.warnings |= 2u;
+                avgModel.warnings |= (uint)WarningCodes.NO_ERROR_DATA;
                 return avgModel;
             }
 
@@ -321,7 +321,7 @@ namespace BeamForecasting2.Smooth
             }
             catch (NoDataException)
             {
-                naive.warnings |= 128u;
+                naive.warnings |= (uint)WarningCodes.OUTLIER_LIMITED_DATA;
                 naive.PostSelection(_Y, X, _Outliers);
                 naive.Freeze();
                 return naive;

@@ -126,7 +126,7 @@ namespace BeamForecasting2.Smooth.Models
             this.model = model;
             observations = model.DependentVariable.CountValid;
             ActiveCovariates= active; 
-            if (observations < 5) { throw new NoDataException(); }
+            if (observations < MIN_ERROR_DATA) { throw new NoDataException(); }
             error_multiplier = intermittent ? 6 : 3.5;
             UpdateLooAndMase(-1, model, -1);
         }
@@ -361,11 +361,11 @@ namespace BeamForecasting2.Smooth.Models
                         if ((sar_index != -1) && (natural_ahead < Period)
                             && (!fixSAR || period_index < 1 || period_index >= this.ActiveCovariate.Length || !ActiveCovariates[period_index]))
                         {
-                            warnings |= 64;
+                            warnings |= (uint)WarningCodes.SAR_LIMTED_ERROR_ESTIMATES;
                         }
                         else
                         {
-                            warnings |= 4;
+                            warnings |= (uint)WarningCodes.LIMITED_DATA_INTERNAL;
                         }
 
                         break;
@@ -384,7 +384,7 @@ namespace BeamForecasting2.Smooth.Models
                     double mae1 = this.MAE[0];
                     double looLast = GetLoo(last_ahead);
                     double maeLast = GetMae(last_ahead);
-                    this.warnings |= 16;
+                    this.warnings |= (uint)WarningCodes.SOME_ERRORS_PROJECTED;
                     for (int i = last_ahead + 1; i < Ahead; i++)
                     {
                         double LOO = Math.Max(looLast, Math.Min(loo1 * (i + 1), varA));
@@ -463,14 +463,14 @@ namespace BeamForecasting2.Smooth.Models
                 }
             }
 
-            if (num < 5)
+            if (num < MIN_ERROR_DATA)
             {
                 throw new NoDataException(num);
             }
-            if (maeErrors2 < 5)
+            if (maeErrors2 < MIN_ERROR_DATA)
             {
                 mapeErrors = Double.NaN;
-                warnings |= 32;
+                warnings |= (uint)WarningCodes.LIMITED_MAPE;
             }
 
             SetLoo(k, stde / num);
@@ -539,14 +539,14 @@ namespace BeamForecasting2.Smooth.Models
                 }
             }
 
-            if (num < 5)
+            if (num < MIN_ERROR_DATA)
             {
                 throw new NoDataException(num);
             }
-            if (maeErrors2 < 5)
+            if (maeErrors2 < MIN_ERROR_DATA)
             {
                 mapeErrors = Double.NaN;
-                if (k >= 0) { warnings |= 32; }
+                if (k >= 0) { warnings |= (uint)WarningCodes.LIMITED_MAPE; }
             }
 
             if (k == -1)

@@ -112,7 +112,7 @@ namespace BeamForecasting2.Smooth.Models
             else
             {
                 // FAIL
-                warnings |= 0x0002;
+                warnings |= (uint)WarningCodes.NO_ERROR_DATA;
             }
         }
 
@@ -161,7 +161,7 @@ namespace BeamForecasting2.Smooth.Models
             /* Every sampling is 1, which means that there's no seasonality involved */
             if (actualSampling == 1)
             {
-                if (Y.Count() <= 5)
+                if (Y.Count() <= MIN_ERROR_DATA)
                 {
                     // Too small
                     SetMase(Enumerable.Repeat(double.NaN, Ahead));
@@ -180,7 +180,7 @@ namespace BeamForecasting2.Smooth.Models
             else
             {
                 int i = 0;
-                if (Y.Count() - actualSampling >= 5)
+                if (Y.Count() - actualSampling >= MIN_ERROR_DATA)
                 {
                     var singleErrors = Y.Skip(actualSampling).Zip(Y, (a, b) => a - b);
                     var mapeErrors = Y.Skip(actualSampling).Zip(Y, (a, b) => b != 0 ? Math.Abs((a - b) / b) : double.NaN).Where(a => !double.IsNaN(a));
@@ -188,7 +188,7 @@ namespace BeamForecasting2.Smooth.Models
                     double testLoo = singleErrors.Select(a => a * a).Average();
 
                     double meanTest = errors.Average();
-                    double meanMAPE = mapeErrors.Count() >= 5 ? mapeErrors.Average() : double.NaN;
+                    double meanMAPE = mapeErrors.Count() >= MIN_ERROR_DATA ? mapeErrors.Average() : double.NaN;
 
                     for (i = 0; i < Math.Min(actualSampling, Ahead); i++)
                     {
