@@ -14,9 +14,7 @@ namespace BeamForecasting2 {
             else if (model is LinearModelMultiLoo) {
                 LinearModelMultiLoo modelCast = (LinearModelMultiLoo)model;
 
-                if ((modelCast.ActiveCovariate.Count(a => a)==1) && (modelCast.ActiveCovariate.ElementAt(0)))
-                    ret = ret;
-                else
+                if (!((modelCast.ActiveCovariate.Count(a => a)==1) && (modelCast.ActiveCovariate.ElementAt(0))))
                     ret |= 2;
             }
             else if (model is Smooth.Models.Naive) {

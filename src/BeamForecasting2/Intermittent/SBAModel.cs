@@ -65,8 +65,7 @@ namespace BeamForecasting2.Intermittent {
 
                 //not enough data: just calcultate paramters
                 foreach (double item in Y.Skip(1)) {
-                    double data =item;
-                    trainParam = para(data, trainParam, smoothPara);
+                    trainParam = para(item, trainParam, smoothPara);
                 }
 
                 
@@ -96,8 +95,7 @@ namespace BeamForecasting2.Intermittent {
 
                 //Actualización de parámetros para MSA_R (sin MSA_F)
                 foreach (double item in trainingSet.Skip(1)) {
-                    double data =item;
-                    trainParam = para(data, trainParam, smoothPara);
+                    trainParam = para(item, trainParam, smoothPara);
                 }
 
                 fixParam = trainParam.Clone();
@@ -118,7 +116,7 @@ namespace BeamForecasting2.Intermittent {
                     //Actualizar trainParam con una observación m£s
                     fixParam = para(test.ElementAt(t), fixParam, smoothPara);
 
-                    MAE_mat.Add(fc.ToArray().Zip(test.Skip(t).Take(ahead_temp), (a, b) => (a - b)).ToArray());
+                    MAE_mat.Add(fc.Zip(test.Skip(t).Take(ahead_temp), (a, b) => (a - b)).ToArray());
                 }
 
                 //Evolución <<online>> para el siguiente punto del Test
@@ -167,17 +165,15 @@ namespace BeamForecasting2.Intermittent {
         public BeamCommon.ForecastSeries Forecast(IEnumerable<ICovariate> controlledX, IEnumerable<double> newY, double level = 0.95) {
             var sTemp = trainParam.Clone();
             int newYCount = newY.Count();
-            double[] f = new double[ahead];
 
             //Actualización para MSA_F
             if (newYCount > 0) {
                 foreach (double item in newY) {
-                        double data = item;
-                        sTemp = para(data, sTemp, smoothPara);
+                        sTemp = para(item, sTemp, smoothPara);
                 }
             }
 
-            f = Enumerable.Repeat(sTemp.Croston * (1 - smoothPara / 2),Ahead).ToArray();
+            double[] f = Enumerable.Repeat(sTemp.Croston * (1 - smoothPara / 2),Ahead).ToArray();
 
             if (onlyPositive)
                 f = f.Select(a => Math.Max(0, a)).ToArray();

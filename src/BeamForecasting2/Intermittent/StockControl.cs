@@ -99,8 +99,6 @@ namespace BeamForecasting2.Intermittent {
 
                             forecast = init[0];
                             demand_prob = 1;
-                            double interval = forecast / demand_prob;
-                            double sba = (1-crostonSmoothPara/2) * forecast/demand_prob;
                         }
                         else {
                             if (init[i] == 0) {
@@ -111,9 +109,6 @@ namespace BeamForecasting2.Intermittent {
                                 demand_prob = crostonSmoothPara * counter + (1 - crostonSmoothPara) * demand_prob;
                                 counter = 1;
                             }
-
-                            double interval = forecast / demand_prob;
-                            double sba = (1 - crostonSmoothPara / 2) * forecast / demand_prob;
                         }
 
                         sigma2 = smoothPara * Math.Pow((init[i + 1] - (1 - crostonSmoothPara / 2) * forecast / demand_prob), 2)

@@ -195,13 +195,9 @@ namespace BeamForecasting2.Smooth
             {
                 outliers = filter.Outliers(outliers);
             }
-            {
-                int length = outliers.Count();
-            {
-                int diff = trim.FullLength - length;
-                return Enumerable.Repeat(false, diff).Concat(outliers).ToArray();
-            }
-            }
+            int length = outliers.Count();
+            int diff = trim.FullLength - length;
+            return Enumerable.Repeat(false, diff).Concat(outliers).ToArray();
         }
 
         public DataPreprocess() { }

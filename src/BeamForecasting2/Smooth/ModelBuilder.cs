@@ -201,7 +201,6 @@ namespace BeamForecasting2.Smooth
 
         public IModel Train()
         {
-            int _ahead = ahead;
             Naive naive = null;
             bool useYearlyNaive = favourYearlyNaive && sampling == SamplingEnum.YEARLY;
 
@@ -244,8 +243,8 @@ namespace BeamForecasting2.Smooth
 
             this.pool = new ModelPool();
 
-            int len = (int)YToUse.Count();
-            Naive avgModel = naive = new Naive(preprocessor.Split(), YToUse, sampling.Period, _ahead, false, positive, useYearlyNaive, boostPeriodic);
+            int len = YToUse.Count();
+            Naive avgModel = naive = new Naive(preprocessor.Split(), YToUse, sampling.Period, ahead, false, positive, useYearlyNaive, boostPeriodic);
 
             if (len <= MIN_ERROR_DATA)
             {
@@ -260,7 +259,7 @@ namespace BeamForecasting2.Smooth
             if (sampling.Period >= 2 && len >= (sampling.Period + MIN_ERROR_DATA))
             {
                 bool fixBoost = !(boostPeriodic == 0.0);
-                Naive seasonalIncluded = new Naive(preprocessor.Split(), YToUse, sampling.Period, _ahead, true, positive, fixBoost, boostPeriodic);
+                Naive seasonalIncluded = new Naive(preprocessor.Split(), YToUse, sampling.Period, ahead, true, positive, fixBoost, boostPeriodic);
                 if (avgModel.GetCompetitionLoo() > seasonalIncluded.GetCompetitionLoo())
                     avgModel = naive = seasonalIncluded;
             }
@@ -273,12 +272,9 @@ namespace BeamForecasting2.Smooth
 
             try
             {
-                {
-                    X_local = null;
-                    if (useExternal)
-                        X_local = X;
-                    AddArModels(YToUse, X_local, preprocessor.Split(), _ahead);
-                }
+                if (useExternal)
+                    X_local = X;
+                AddArModels(YToUse, X_local, preprocessor.Split(), ahead);
 
                 #region Difference
                 if (sampling.Period > 2 && this.deseason != SeasonalDiff.NO && YToUse.Count() > sampling.Period + MaxAR + 2)
@@ -286,7 +282,7 @@ namespace BeamForecasting2.Smooth
                     Diff diff = new Diff();
                     YToUse = diff.Initialize(YToUse, 1, sampling.Period);
                     preprocessor.AddFilter(diff);
-                    AddArModels(YToUse, X_local, preprocessor, _ahead);
+                    AddArModels(YToUse, X_local, preprocessor, ahead);
                 }
                 #endregion Difference
             }
@@ -463,7 +459,7 @@ namespace BeamForecasting2.Smooth
                     var count = Math.Min(len,
                         covariatesInit.Zip(activeCovariates, (cov, flag) => flag ? cov.Count() : int.MaxValue).Min());
 
-                    count = Math.Min((int)Y.Count(), count);
+                    count = Math.Min(Y.Count(), count);
 
                     int i = 0;
                     Extreme.Statistics.NumericalVariable dependent = new Extreme.Statistics.NumericalVariable(

@@ -252,7 +252,6 @@ namespace BeamForecasting2.Smooth.Models
 
         protected override void StoreAE()
         {
-            int len = model.DependentVariable.CountValid;
             AE = (model.GetLeverage().Select(value => 1 / (1 - value)).Zip(model.Residuals, (a, b) => Math.Abs(a * b))).ToArray();
         }
 
@@ -283,14 +282,6 @@ namespace BeamForecasting2.Smooth.Models
                     && model.WeightVector != null)
                 {
                     IEnumerable<double> mask = model.WeightVector;
-                    int down = 0;
-                    for (int i = 0; i < model.WeightVector.Count(); i++)
-                    {
-                        if (model.WeightVector[i] == 0)
-                        {
-                            down++;
-                        }
-                    }
                     foreach (var filter in preprocess.Filters)
                     {
                         // Not very correct, but should be OK
@@ -411,7 +402,6 @@ namespace BeamForecasting2.Smooth.Models
         void UpdateLooAndMaseWithOutliers(int k, LinearRegressionModel model, double naive_mae, bool outliers=true)
         {
             UpdateLooAndMase(k, model, naive_mae);
-            var last = GetLoo(k);
             double width = error_multiplier;
             int len = ((IEnumerable<double>)model.DependentVariable).Count();
 
@@ -482,10 +472,6 @@ namespace BeamForecasting2.Smooth.Models
         void UpdateLooAndMase(int k, LinearRegressionModel model, double naive_mae)
         {
             int r = model.DependentVariable.CountValid;
-            IEnumerable<double> weigths;
-            if(model.WeightVector!=null) { weigths = model.WeightVector; }
-            else { weigths = Enumerable.Repeat(1d, r); }
-
             IEnumerator<double> enum4 = null;
             var enum1 = model.GetLeverage().GetEnumerator();
             var enum2 = model.Residuals.GetEnumerator();

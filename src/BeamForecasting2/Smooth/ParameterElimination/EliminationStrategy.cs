@@ -112,11 +112,7 @@ namespace BeamForecasting2.Smooth.ParameterElimination
                     }
                 }
             }
-            if (loser == null)
-            {
-                return null;
-            }
-            return loser;            
+            return loser;
         }
 
         public Variable GetAlternateLoser(LinearRegressionModel model, bool[] active)

@@ -114,8 +114,7 @@ namespace BeamForecasting2.Smooth.Preprocess
          int d = 0;
          foreach (double _d in delta)
          {
-            double d1 = _d;
-            double curr = d1;
+            double curr = _d;
             for (int i = order - 1; i >= 0; --i)
             {
                int index = d + i * distance;
