@@ -113,7 +113,7 @@ namespace BeamForecasting2.Intermittent {
                     }
 
 
-                    //Actualizar trainParam con una observación m£s
+                    //Actualizar trainParam con una observación más
                     fixParam = para(test.ElementAt(t), fixParam, smoothPara);
 
                     MAE_mat.Add(fc.Zip(test.Skip(t).Take(ahead_temp), (a, b) => (a - b)).ToArray());

@@ -581,7 +581,7 @@ namespace BeamForecasting2.Smooth.Models
             return base.ToString() + ";" + (ActiveCovariate!=null ? string.Join(";", ActiveCovariate) : "");
         }
 
-        #region Forescast
+        #region Forecast
         public override ForecastSeries Forecast(IEnumerable<ICovariate> newX, IEnumerable<double> newY, double level)
         {
             List<double> forecasted = new List<double>();
