@@ -91,11 +91,11 @@ namespace BeamForecasting2.Smooth.CovariateGenerator
             if (newX.Count() != lagged.Length) throw new CovariatesDataException("There is a missmatch in the number of covariates between the training and the forecast.", -1);
             foreach (var X in newX)
             {
-                int lab = lagged[counter];
+                int lag = lagged[counter];
                 int forw = forward[counter];
                 var fullx = memory[counter].Concat(X);
-                if (fullx.Count() - newlength < lab + forw + 1) throw new CovariatesDataException("The Covariate is too short", counter);
-                result.AddRange(fullx.Skip(newlength).Take(lab + forw + 1));
+                if (fullx.Count() - newlength < lag + forw + 1) throw new CovariatesDataException("The Covariate is too short", counter);
+                result.AddRange(fullx.Skip(newlength).Take(lag + forw + 1));
                 counter++;
             }
             return result;
@@ -108,9 +108,9 @@ namespace BeamForecasting2.Smooth.CovariateGenerator
             List<IEnumerable<double>> result = new List<IEnumerable<double>>();
             foreach (var x in X)
             {
-                int lab = lagged[counter];
+                int lag = lagged[counter];
                 int forw = forward[counter];
-                for (int k = -lab; k <= forw; k++)
+                for (int k = -lag; k <= forw; k++)
                 {
                     result.Add(x.Take(length+ k));
                 }

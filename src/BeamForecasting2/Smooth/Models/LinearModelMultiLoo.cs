@@ -412,9 +412,9 @@ namespace BeamForecasting2.Smooth.Models
             // RMS
             stderror = Math.Sqrt(errors.Select(r => r * r).Sum() / len);
 
-            var enum1 = model.GetLeverage().GetEnumerator();
-            var enum2 = model.Residuals.GetEnumerator();
-            var enum3 = ((IEnumerable)model.DependentVariable).Cast<double>().GetEnumerator();
+            var leverageEnum = model.GetLeverage().GetEnumerator();
+            var residualEnum = model.Residuals.GetEnumerator();
+            var valueEnum = ((IEnumerable)model.DependentVariable).Cast<double>().GetEnumerator();
 
             double num = 0;
             double stde = 0;
@@ -424,13 +424,13 @@ namespace BeamForecasting2.Smooth.Models
             int total = model.DependentVariable.CountValid;
             for (int i = 0; i < total; i++)
             {
-                enum1.MoveNext();
-                enum2.MoveNext();
-                enum3.MoveNext();
+                leverageEnum.MoveNext();
+                residualEnum.MoveNext();
+                valueEnum.MoveNext();
 
-                double lev = enum1.Current;
-                double error = enum2.Current;
-                double stat = enum3.Current;
+                double lev = leverageEnum.Current;
+                double error = residualEnum.Current;
+                double stat = valueEnum.Current;
 
                 var err = error / (1 - lev);
 
@@ -472,20 +472,20 @@ namespace BeamForecasting2.Smooth.Models
         void UpdateLooAndMase(int k, LinearRegressionModel model, double naive_mae)
         {
             int r = model.DependentVariable.CountValid;
-            IEnumerator<double> enum4 = null;
-            var enum1 = model.GetLeverage().GetEnumerator();
-            var enum2 = model.Residuals.GetEnumerator();
-            var enum3 = ((IEnumerable)model.DependentVariable).Cast<double>().GetEnumerator();
+            IEnumerator<double> weightEnum = null;
+            var leverageEnum = model.GetLeverage().GetEnumerator();
+            var residualEnum = model.Residuals.GetEnumerator();
+            var valueEnum = ((IEnumerable)model.DependentVariable).Cast<double>().GetEnumerator();
 
             double num = 0;
 
             if(model.WeightVector==null)
             {
-                enum4 = Enumerable.Repeat(1d, r).GetEnumerator();
+                weightEnum = Enumerable.Repeat(1d, r).GetEnumerator();
             }
             else
             {
-                enum4 = model.WeightVector.GetEnumerator();
+                weightEnum = model.WeightVector.GetEnumerator();
             }
 
             double stde = 0;
@@ -494,16 +494,16 @@ namespace BeamForecasting2.Smooth.Models
             double mapeErrors = 0;
             for (int i = 0; i < r; i++)
             {
-                bool ok = enum1.MoveNext();
-                ok &= enum4.MoveNext();
-                ok &= enum2.MoveNext();
-                ok &= enum3.MoveNext();
+                bool ok = leverageEnum.MoveNext();
+                ok &= weightEnum.MoveNext();
+                ok &= residualEnum.MoveNext();
+                ok &= valueEnum.MoveNext();
                 if (!ok) { throw new IndexOutOfRangeException(); }
 
-                double lev = enum1.Current;
-                double error = enum2.Current;
-                double weight = enum4.Current;
-                double stat = enum3.Current;
+                double lev = leverageEnum.Current;
+                double error = residualEnum.Current;
+                double weight = weightEnum.Current;
+                double stat = valueEnum.Current;
 
                 var err = 1 / (1 - lev);
 
