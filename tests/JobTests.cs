@@ -15,7 +15,7 @@ using Xunit;
 
 namespace BeamForecastingTests
 {
-    /// <summary>One test a job of shared/JOBS.md, through the library's public calls.</summary>
+    /// <summary>One test for each thing the library offers, through its public calls.</summary>
     public class JobTests
     {
         static readonly double[] Monthly = TestSeries.Make(60, 100, 1, 10, 2);

@@ -273,7 +273,7 @@ namespace BeamForecasting2.Smooth.Models
                 var preprocessed_sequences = preprocess.reprocess(originalY, originalX, false);
                 var val = new NumericalVariable(preprocessed_sequences.First().ToArray());
                 var external = preprocessed_sequences.Skip(1).Where(((series, idx) => ActiveCovariate[idx]));
-                int min = Math.Min(((IEnumerable<double>)val).Count(), external.Aggregate(Int32.MaxValue, (val1, series) => Math.Min(((IEnumerable<double>)series).Count(), val1)));
+                int min = Math.Min(((IEnumerable<double>)val).Count(), external.Aggregate(Int32.MaxValue, (val1, series) => Math.Min(series.Count(), val1)));
 
                 y = new NumericalVariable(TsUtils.Last(val, min).ToArray());
                 X = external.Select(series => new NumericalVariable(TsUtils.Last(series, min).ToArray()));
